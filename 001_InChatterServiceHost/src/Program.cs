@@ -19,7 +19,7 @@ namespace InChatter.Service.Host
                 tcpBinding.ReceiveTimeout = TimeSpan.FromHours(2);  //EXTEND THE LIFE OF THE OPEN CHANNEL =  in other words KEEP CONNECTED TO THE SERVER
                 host.Description.Behaviors.Add(new System.ServiceModel.Description.ServiceMetadataBehavior { HttpGetEnabled = false });
                 host.AddServiceEndpoint(typeof(IChat), tcpBinding, "net.tcp://localhost:1121/InChatter");
-                host.AddServiceEndpoint(typeof(System.ServiceModel.Description.IMetadataExchange), mexTcpBinding, "net.tcp://localhost:1121/InChatter/Mex");
+                host.AddServiceEndpoint(typeof(System.ServiceModel.Description.IMetadataExchange), mexTcpBinding, "net.tcp://localhost:1122/InChatter/Mex");
                 host.Opened += host_Opened;
 
                 //Now we open our host

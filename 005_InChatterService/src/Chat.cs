@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.ServiceModel;
+using System.Web.Script.Serialization;
 using InChatter.Service.Data;
 
 namespace InChatter.Service
@@ -23,6 +24,12 @@ namespace InChatter.Service
 
         [OperationContract(IsInitiating = false, IsTerminating = true, IsOneWay = true)]
         void Logout(string clientId);
+
+        [OperationContract(IsInitiating = false, IsOneWay = true)]
+        void SynchronousAllClients(string clients);
+
+        [OperationContract(IsInitiating = false, IsOneWay = true)]
+        void ReceiveLeaveMsg();
     }
 
     public interface IChatCallback
@@ -38,6 +45,16 @@ namespace InChatter.Service
         /// so removals are locked.
         /// </summary>
         public static Dictionary<string, IChatCallback> Callbacks = new Dictionary<string, IChatCallback>();
+
+        /// <summary>
+        /// The ids of every known client, as the last SynchronousAllClients sent them.
+        /// </summary>
+        public static List<string> AllClients = new List<string>();
+
+        /// <summary>
+        /// Messages kept for known clients that were offline, keyed by receiver id, oldest first.
+        /// </summary>
+        public static Dictionary<string, List<InChatterMessage>> LeaveMessages = new Dictionary<string, List<InChatterMessage>>();
         
         public bool Login(string clientId)
         {
@@ -56,10 +73,10 @@ namespace InChatter.Service
 
         public string GetOnlineClient()
         {
-            IChatCallback callback = OperationContext.Current.GetCallbackChannel<IChatCallback>();
+            string sessionId = OperationContext.Current.SessionId;
             // Every online id except the caller's own, comma-joined; empty string when nobody else
             // is online.
-            List<string> list = Callbacks.Where(p => p.Value != callback).Select(p => p.Key).ToList();
+            List<string> list = Callbacks.Where(p => ((IContextChannel)p.Value).SessionId != sessionId).Select(p => p.Key).ToList();
             return string.Join(",", list);
         }
 
@@ -87,7 +104,9 @@ namespace InChatter.Service
                 }
                 catch
                 {
-                    // A failed delivery drops the receiver and tells everyone else it has gone.
+                    // A failed delivery keeps the message for a known receiver, drops the receiver
+                    // and tells everyone else it has gone.
+                    KeepLeaveMsg(message);
                     RemoveClient(message.ReceiverID);
                 }
             }
@@ -108,15 +127,63 @@ namespace InChatter.Service
         }
 
         /// <summary>
-        /// True only when the id is registered and its stored channel is the caller's own channel;
-        /// a null id is never current.
+        /// Replaces the known clients with the ids of a JSON object that maps id to name.
+        /// </summary>
+        public void SynchronousAllClients(string clients)
+        {
+            var all = new JavaScriptSerializer().Deserialize<Dictionary<string, string>>(clients);
+            AllClients = all.Keys.ToList();
+        }
+
+        /// <summary>
+        /// Sends the caller the messages kept for it while it was offline, oldest first, and
+        /// forgets them; a caller that has not logged in gets nothing.
+        /// </summary>
+        public void ReceiveLeaveMsg()
+        {
+            string sessionId = OperationContext.Current.SessionId;
+            var client = Callbacks.FirstOrDefault(p => ((IContextChannel)p.Value).SessionId == sessionId);
+            List<InChatterMessage> messages;
+            lock (LeaveMessages)
+            {
+                if (client.Key == null || !LeaveMessages.TryGetValue(client.Key, out messages))
+                    return;
+                LeaveMessages.Remove(client.Key);
+            }
+
+            foreach (var message in messages)
+            {
+                client.Value.ReceiveMsg(message);
+            }
+        }
+
+        private void KeepLeaveMsg(InChatterMessage message)
+        {
+            if (!AllClients.Contains(message.ReceiverID))
+                return;
+
+            lock (LeaveMessages)
+            {
+                List<InChatterMessage> messages;
+                if (!LeaveMessages.TryGetValue(message.ReceiverID, out messages))
+                {
+                    messages = new List<InChatterMessage>();
+                    LeaveMessages.Add(message.ReceiverID, messages);
+                }
+                messages.Add(message);
+            }
+        }
+
+        /// <summary>
+        /// True only when the id is registered and its stored channel belongs to the caller's own
+        /// session; a null id is never current.
         /// </summary>
         private bool IsCurrentSession(string clientId)
         {
             IChatCallback registered;
             return clientId != null
                 && Callbacks.TryGetValue(clientId, out registered)
-                && registered == OperationContext.Current.GetCallbackChannel<IChatCallback>();
+                && ((IContextChannel)registered).SessionId == OperationContext.Current.SessionId;
         }
 
         private void RemoveClient(string clientId)

@@ -1,6 +1,6 @@
 // Stand-in for the NDatabase object database (not served by the NuGet registry here): each object
 // is an element of an XML file holding its type's name and its public read-write properties.
-// Changes reach the file when the open is disposed.
+// Changes reach the file when an open that made them is disposed.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -16,6 +16,7 @@ namespace NDatabase
         private readonly string path;
         private readonly XDocument document;
         private readonly List<KeyValuePair<object, XElement>> tracked = new List<KeyValuePair<object, XElement>>();
+        private bool changed;
 
         public Odb(string fileName)
         {
@@ -50,6 +51,7 @@ namespace NDatabase
 
         public void Store<T>(T plainObject) where T : class
         {
+            changed = true;
             var element = Find(plainObject);
             if (element == null)
             {
@@ -72,12 +74,14 @@ namespace NDatabase
             if (element == null)
                 throw new InvalidOperationException("The object was not read in this open.");
             element.Remove();
+            changed = true;
             tracked.RemoveAll(p => p.Value == element);
         }
 
         public void Dispose()
         {
-            document.Save(path);
+            if (changed)
+                document.Save(path);
         }
 
         private XElement Find(object plainObject)
@@ -87,7 +91,7 @@ namespace NDatabase
 
         private static IEnumerable<System.Reflection.PropertyInfo> Properties(Type type)
         {
-            return type.GetProperties().Where(p => p.CanRead && p.CanWrite && p.GetIndexParameters().Length == 0);
+            return type.GetProperties(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance).Where(p => p.CanRead && p.CanWrite && p.GetIndexParameters().Length == 0);
         }
     }
 }

@@ -45,9 +45,11 @@ namespace InChatter.Tests
 
         public virtual void Dispose()
         {
+            // A host whose clients are still connected waits for them at exit: it gets a second.
             Host.StandardInput.WriteLine("exit");
-            if (!Host.WaitForExit(10000))
+            if (!Host.WaitForExit(1000))
                 Host.Kill();
+            Host.WaitForExit();
         }
     }
 

@@ -80,6 +80,15 @@ namespace InChatter.Client.WPFClient.View
         #endregion
 
         /// <summary>
+        /// 点击图片打开聊天窗口
+        /// </summary>
+        private void imageNoEmail_MouseLeftButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        {
+            MainWindow.Instance.Visibility = Visibility.Visible;
+            MainWindow.Instance.Activate();
+        }
+
+        /// <summary>
         /// 控件加载完成响应
         /// </summary>
         private void UserControl_Loaded(object sender, RoutedEventArgs e)

@@ -85,8 +85,8 @@ namespace InChatter.Client.WPFClient.ViewModel
         /// </summary>
         void Instance_MessageRead(InChatterMessage msg)
         {
-            ChatMsgCenter.Instance.OnMessageCountChanged(Messages.Count);
             Messages.Remove(msg);
+            ChatMsgCenter.Instance.OnMessageCountChanged(Messages.Count);
             msg.IsRead = true;
 
             DataHelper.Update(msg);

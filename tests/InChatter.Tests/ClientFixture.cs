@@ -13,7 +13,7 @@ namespace InChatter.Tests
     /// </summary>
     public class ClientFixture : HostFixture
     {
-        public readonly BlockingCollection<InChatterMessage> Received = new BlockingCollection<InChatterMessage>();
+        private readonly BlockingCollection<InChatterMessage> received = new BlockingCollection<InChatterMessage>();
 
         public ClientFixture()
         {
@@ -30,7 +30,7 @@ namespace InChatter.Tests
             typeof(ClientContext).GetField("_Instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new ClientContext());
             MessageConfig.Instance = null;
             ClientContext.AllClients.Clear();
-            ChatMsgCenter.Instance.MessageReceived += Received.Add;
+            ChatMsgCenter.Instance.MessageReceived += received.Add;
         }
 
         /// <summary>
@@ -46,7 +46,7 @@ namespace InChatter.Tests
         public InChatterMessage Next(TimeSpan? within = null)
         {
             InChatterMessage message;
-            return Received.TryTake(out message, within ?? TimeSpan.FromSeconds(10)) ? message : null;
+            return received.TryTake(out message, within ?? TimeSpan.FromSeconds(10)) ? message : null;
         }
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
-using System.Linq;
 using System.ServiceModel;
 using InChatter.Service;
 using InChatter.Service.Data;

@@ -37,7 +37,9 @@ namespace InChatter.Service.WSHost
 
         protected override void OnStop()
         {
-            if (_Host.State != CommunicationState.Closed)
+            if (_Host.State == CommunicationState.Faulted)
+                _Host.Abort();
+            else if (_Host.State != CommunicationState.Closed)
                 _Host.Close();
         }
     }

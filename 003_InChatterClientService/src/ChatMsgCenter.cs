@@ -190,10 +190,10 @@ namespace InChatter.Client.Service
             DbUrl = "Messages\\" + ClientContext.Current.ClientId + ".db";
             try
             {
-                // Any login failure is swallowed and IsOnline stays unchanged; the return value is
-                // not checked.
+                // Any login failure is swallowed and IsOnline stays unchanged; a refused id leaves
+                // the client offline.
                 bool success = Client.Login(ClientContext.Current.ClientId);
-                ClientContext.Current.IsOnline = true;
+                ClientContext.Current.IsOnline = success;
 
             }
             catch

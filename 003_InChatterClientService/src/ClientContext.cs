@@ -16,8 +16,7 @@ namespace InChatter.Client.Service
 
 
         /// <summary>
-        /// Starts as an empty-id placeholder, never null, so the setter's Equals call and the
-        /// IsOnline check are always valid.
+        /// Starts as an empty-id placeholder; it is null while the message control has no login id.
         /// </summary>
         private static ClientContext _Instance = new ClientContext();
         /// <summary>
@@ -33,7 +32,7 @@ namespace InChatter.Client.Service
             {
                 // Equality compares only ClientId, so a new context with the same id is ignored
                 // and no re-login happens.
-                if (!_Instance.Equals(value))
+                if (!Equals(_Instance, value))
                 {
                       //正在登陆，则断开之前的服务器连接
                     if (_Instance != null&&_Instance.IsOnline)

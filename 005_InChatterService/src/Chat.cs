@@ -42,7 +42,7 @@ namespace InChatter.Service
     {
         /// <summary>
         /// Keyed by client id; one callback channel per signed-in client. Shared by every session,
-        /// so removals are locked.
+        /// so every change and enumeration is locked.
         /// </summary>
         public static Dictionary<string, IChatCallback> Callbacks = new Dictionary<string, IChatCallback>();
 
@@ -58,15 +58,18 @@ namespace InChatter.Service
         
         public bool Login(string clientId)
         {
-            // A duplicate id is refused; the first session keeps the name.
-            if (Callbacks.Keys.Contains(clientId))
-                return false;
+            lock (Callbacks)
+            {
+                // A duplicate id is refused; the first session keeps the name.
+                if (Callbacks.Keys.Contains(clientId))
+                    return false;
 
-            // Announce before adding, so the newcomer is not sent its own logon notice.
-            BroadcastUserState(clientId, true);
+                // Announce before adding, so the newcomer is not sent its own logon notice.
+                BroadcastUserState(clientId, true);
 
-            IChatCallback callback = OperationContext.Current.GetCallbackChannel<IChatCallback>();
-            Callbacks.Add(clientId, callback);
+                IChatCallback callback = OperationContext.Current.GetCallbackChannel<IChatCallback>();
+                Callbacks.Add(clientId, callback);
+            }
             
             return true;
         }
@@ -76,7 +79,11 @@ namespace InChatter.Service
             string sessionId = OperationContext.Current.SessionId;
             // Every online id except the caller's own, comma-joined; empty string when nobody else
             // is online.
-            List<string> list = Callbacks.Where(p => ((IContextChannel)p.Value).SessionId != sessionId).Select(p => p.Key).ToList();
+            List<string> list;
+            lock (Callbacks)
+            {
+                list = Callbacks.Where(p => ((IContextChannel)p.Value).SessionId != sessionId).Select(p => p.Key).ToList();
+            }
             return string.Join(",", list);
         }
 
@@ -142,7 +149,11 @@ namespace InChatter.Service
         public void ReceiveLeaveMsg()
         {
             string sessionId = OperationContext.Current.SessionId;
-            var client = Callbacks.FirstOrDefault(p => ((IContextChannel)p.Value).SessionId == sessionId);
+            KeyValuePair<string, IChatCallback> client;
+            lock (Callbacks)
+            {
+                client = Callbacks.FirstOrDefault(p => ((IContextChannel)p.Value).SessionId == sessionId);
+            }
             List<InChatterMessage> messages;
             lock (LeaveMessages)
             {
@@ -210,7 +221,12 @@ namespace InChatter.Service
         {
             List<string> disconnectList = new List<string>();
 
-            foreach (var item in Callbacks)
+            List<KeyValuePair<string, IChatCallback>> items;
+            lock (Callbacks)
+            {
+                items = Callbacks.ToList();
+            }
+            foreach (var item in items)
 
             {
                 InChatterMessage message = new InChatterMessage();
@@ -233,8 +249,7 @@ namespace InChatter.Service
                 }
                 catch
                 {
-                    // Collected rather than removed here, because removing while enumerating the
-                    // dictionary would throw.
+                    // Collected rather than removed here, so the dead are removed together first.
                     disconnectList.Add(item.Key);
                 }
             }
@@ -246,7 +261,12 @@ namespace InChatter.Service
         {
             List<string> disconnectList = new List<string>();
             
-            foreach (var item in Callbacks)
+            List<KeyValuePair<string, IChatCallback>> items;
+            lock (Callbacks)
+            {
+                items = Callbacks.ToList();
+            }
+            foreach (var item in items)
             {
                 try
                 {
@@ -269,9 +289,12 @@ namespace InChatter.Service
         {
             if (list.Count > 0)
             {
-                foreach (string key in list)
+                lock (Callbacks)
                 {
-                    Callbacks.Remove(key);
+                    foreach (string key in list)
+                    {
+                        Callbacks.Remove(key);
+                    }
                 }
 
                 foreach (string key in list)

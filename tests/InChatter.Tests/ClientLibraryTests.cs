@@ -21,6 +21,7 @@ namespace InChatter.Tests
             using (var peer = new Peer("lib-peer"))
             {
                 peer.Login();
+                ClientContext.Current = null;
                 Login("lib-me");
                 Assert.True(ClientContext.Current.IsOnline);
                 Assert.Equal("Messages\\lib-me.db", ChatMsgCenter.Instance.DbUrl);

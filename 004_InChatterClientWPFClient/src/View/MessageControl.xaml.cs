@@ -27,7 +27,7 @@ namespace InChatter.Client.WPFClient.View
         {
             get
             {
-                return this.GetValue(LoginIdProperty).ToString();
+                return this.GetValue(LoginIdProperty) as string;
             }
             set
             {
@@ -65,9 +65,12 @@ namespace InChatter.Client.WPFClient.View
         private static void ClientsSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             ClientContext.AllClients.Clear();
-            foreach (var item in e.NewValue as IEnumerable)
+            if (e.NewValue != null)
             {
-                ClientContext.AllClients.Add((ClientContext)item);
+                foreach (var item in e.NewValue as IEnumerable)
+                {
+                    ClientContext.AllClients.Add((ClientContext)item);
+                }
             }
             MessageControl control = d as MessageControl;
             if (string.IsNullOrEmpty(control.LoginId))
@@ -97,7 +100,7 @@ namespace InChatter.Client.WPFClient.View
             MessagePoolWindow.Instance.Visibility = Visibility.Hidden;
             MainWindow.Instance.Visibility = Visibility.Hidden;
 
-            if (ClientContext.Current.IsOnline)
+            if (ClientContext.Current != null && ClientContext.Current.IsOnline)
             {
                 var client = ChatMsgCenter.Instance.GetOnlineClient();
 

@@ -50,14 +50,14 @@ namespace InChatter.Client.WPFClient.View
         {
             var EndY =SystemParameters.WorkArea.BottomRight.Y;
             var EndX = SystemParameters.WorkArea.BottomRight.X;
-            if (this.Visibility != Visibility.Visible)
+            if (IsExpand && this.Visibility != Visibility.Visible)
             {
                 Top = EndY - 15;
                 Left = EndX - (this.Width + 5);
                 this.Show();
                 StartAnimation(Top, EndY - (this.Height + 15), false);
             }
-            else if (!IsExpand)  
+            else if (!IsExpand && this.Visibility == Visibility.Visible)
             {
                 StartAnimation(Top, EndY, true);
             }

@@ -79,11 +79,7 @@ namespace InChatter.Service
             string sessionId = OperationContext.Current.SessionId;
             // Every online id except the caller's own, comma-joined; empty string when nobody else
             // is online.
-            List<string> list;
-            lock (Callbacks)
-            {
-                list = Callbacks.Where(p => ((IContextChannel)p.Value).SessionId != sessionId).Select(p => p.Key).ToList();
-            }
+            List<string> list = OnlineClients().Where(p => ((IContextChannel)p.Value).SessionId != sessionId).Select(p => p.Key).ToList();
             return string.Join(",", list);
         }
 
@@ -149,11 +145,7 @@ namespace InChatter.Service
         public void ReceiveLeaveMsg()
         {
             string sessionId = OperationContext.Current.SessionId;
-            KeyValuePair<string, IChatCallback> client;
-            lock (Callbacks)
-            {
-                client = Callbacks.FirstOrDefault(p => ((IContextChannel)p.Value).SessionId == sessionId);
-            }
+            var client = OnlineClients().FirstOrDefault(p => ((IContextChannel)p.Value).SessionId == sessionId);
             List<InChatterMessage> messages;
             lock (LeaveMessages)
             {
@@ -197,6 +189,18 @@ namespace InChatter.Service
                 && ((IContextChannel)registered).SessionId == OperationContext.Current.SessionId;
         }
 
+        /// <summary>
+        /// A copy of the online clients taken under the lock, safe to enumerate while other
+        /// sessions log in or out.
+        /// </summary>
+        private static List<KeyValuePair<string, IChatCallback>> OnlineClients()
+        {
+            lock (Callbacks)
+            {
+                return Callbacks.ToList();
+            }
+        }
+
         private void RemoveClient(string clientId)
         {
             try
@@ -221,12 +225,7 @@ namespace InChatter.Service
         {
             List<string> disconnectList = new List<string>();
 
-            List<KeyValuePair<string, IChatCallback>> items;
-            lock (Callbacks)
-            {
-                items = Callbacks.ToList();
-            }
-            foreach (var item in items)
+            foreach (var item in OnlineClients())
 
             {
                 InChatterMessage message = new InChatterMessage();
@@ -261,12 +260,7 @@ namespace InChatter.Service
         {
             List<string> disconnectList = new List<string>();
             
-            List<KeyValuePair<string, IChatCallback>> items;
-            lock (Callbacks)
-            {
-                items = Callbacks.ToList();
-            }
-            foreach (var item in items)
+            foreach (var item in OnlineClients())
             {
                 try
                 {

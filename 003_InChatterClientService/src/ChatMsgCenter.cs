@@ -144,7 +144,7 @@ namespace InChatter.Client.Service
             // bound to it through the InstanceContext.
             Client = new ChatClient(new InstanceContext(callback), "NetTcpBinding_IChat");
 
-            callback.OnMessgeReceived += new Action<ChatServer.InChatterMessage>(callback_OnMessgeReceived);
+            callback.OnMessgeReceived += callback_OnMessgeReceived;
         }
 
 
@@ -156,17 +156,15 @@ namespace InChatter.Client.Service
             {
                 DataHelper.Save(message);
 
-                SoundPlayer sound = new SoundPlayer(AppDomain.CurrentDomain.BaseDirectory + "Sounds\\" + message.Type + ".wav");
                 // Play is asynchronous and the player is disposed right after the call.
-                using (sound)
+                using (var sound = new SoundPlayer(AppDomain.CurrentDomain.BaseDirectory + "Sounds\\" + message.Type + ".wav"))
                 {
                     sound.Play();
                 }
             }
             else if (message.Type == "logon" || message.Type == "logoff")
             {
-                SoundPlayer sound = new SoundPlayer(AppDomain.CurrentDomain.BaseDirectory + "Sounds\\Global.wav");
-                using (sound)
+                using (var sound = new SoundPlayer(AppDomain.CurrentDomain.BaseDirectory + "Sounds\\Global.wav"))
                 {
                     sound.Play();
                 }
@@ -192,8 +190,7 @@ namespace InChatter.Client.Service
             {
                 // Any login failure is swallowed and IsOnline stays unchanged; a refused id leaves
                 // the client offline.
-                bool success = Client.Login(ClientContext.Current.ClientId);
-                ClientContext.Current.IsOnline = success;
+                ClientContext.Current.IsOnline = Client.Login(ClientContext.Current.ClientId);
 
             }
             catch
@@ -334,8 +331,7 @@ namespace InChatter.Client.Service
             }
 
             // Sent as a JSON object that maps id to name.
-            string clientStr = js.Serialize(clients);
-            Client.SynchronousAllClients(clientStr);
+            Client.SynchronousAllClients(js.Serialize(clients));
         }
     }
 }

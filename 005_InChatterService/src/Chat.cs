@@ -67,8 +67,7 @@ namespace InChatter.Service
                 // Announce before adding, so the newcomer is not sent its own logon notice.
                 BroadcastUserState(clientId, true);
 
-                IChatCallback callback = OperationContext.Current.GetCallbackChannel<IChatCallback>();
-                Callbacks.Add(clientId, callback);
+                Callbacks.Add(clientId, OperationContext.Current.GetCallbackChannel<IChatCallback>());
             }
             
             return true;
@@ -79,8 +78,7 @@ namespace InChatter.Service
             string sessionId = OperationContext.Current.SessionId;
             // Every online id except the caller's own, comma-joined; empty string when nobody else
             // is online.
-            List<string> list = OnlineClients().Where(p => ((IContextChannel)p.Value).SessionId != sessionId).Select(p => p.Key).ToList();
-            return string.Join(",", list);
+            return string.Join(",", OnlineClients().Where(p => ((IContextChannel)p.Value).SessionId != sessionId).Select(p => p.Key));
         }
 
         public void SendMsg(InChatterMessage message)
